@@ -1,0 +1,89 @@
+using FarseerPhysics.Factories;
+using FarseerPhysics.Dynamics.Joints;
+using FarseerPhysics.Dynamics;
+using Microsoft.Xna.Framework;
+using System.Xml.Serialization;
+
+namespace Telrato.FPhysics
+{
+	[XmlRoot("physicsJoint")]
+	public class PhysicsJointDescriptor
+	{
+		[XmlAttribute]
+		public PhysicsJointType type;
+		public string parent;
+		public string child;
+		public Vec2 offset = new Vec2();
+		public float baseAngle;
+		public float maxAngle;
+		public float frequency;
+		public float damping;
+		public float distance;
+		public Vec2 fixture;
+
+		public Joint CreateJoint(World world, PhysicsObject parent, PhysicsObject child, float posX, float posY, int flip)
+		{
+			// The anchor is made relative to the parent's centre, and the x offset is mirrored by
+			// flip.
+			float x = posX + offset.x * flip - parent.CenterX;
+			float y = posY + offset.y - parent.CenterY;
+			Vector2 localAnchor = new Vector2(x, y).ToFarseer();
+			if (type == PhysicsJointType.Distance)
+			{
+				return createDistanceJoint(world, parent, posX, posY, localAnchor);
+			}
+			else
+			{
+				return createRevoluteJoint(world, parent, child, localAnchor, flip);
+			}
+		}
+
+		RevoluteJoint createRevoluteJoint(World world, PhysicsObject parent, PhysicsObject child, 
+			Vector2 anchor, int flip)
+		{
+			RevoluteJoint joint = JointFactory.CreateRevoluteJoint(world, child.Body, parent.Body, anchor);
+			joint.CollideConnected = false;
+			// The angles are given in degrees. maxAngle is the full swing, centred on baseAngle.
+			// Example: base 0 and max 90 give limits of -45° to +45°.
+			float bA = baseAngle * 3.1415f / 180f;
+			float maA = maxAngle * 3.1415f / 180f * 0.5f;
+			joint.LowerLimit = bA - maA;
+			joint.UpperLimit = bA + maA;
+			joint.LimitEnabled = true;
+
+			return joint;
+		}
+
+		DistanceJoint createDistanceJoint(World world, PhysicsObject parent, float posX, float posY, Vector2 anchor)
+		{
+			// Here offset.x is not mirrored by flip, unlike in CreateJoint.
+			float x = posX + offset.x;
+			float y = posY + offset.y;
+			Vector2 aPos  = new Vector2(x, y).ToFarseer();
+			Vector2 localAnchor;
+			if (fixture != null)
+			{
+				localAnchor = fixture.ToXna().ToFarseer();
+			}
+			else
+			{
+				localAnchor = anchor;
+			}
+			// A static, fixture-less body serves as the fixed end of the distance joint; the joint
+			// uses its origin as its anchor.
+			Body temporaryBody = BodyFactory.CreateBody(world, aPos);
+			temporaryBody.IsStatic = true;
+
+			// Keeps the parent awake; a sleeping body would stop responding to the joint spring.
+			parent.Body.SleepingAllowed = false;
+			DistanceJoint distanceJoint = JointFactory.CreateDistanceJoint(
+				world, temporaryBody, parent.Body, new Vector2(), localAnchor);
+			distanceJoint.CollideConnected = false;
+			distanceJoint.DampingRatio = damping;
+			distanceJoint.Frequency = frequency;
+			distanceJoint.Length = Conversion.ToFarseer(distance);
+
+			return distanceJoint;
+		}
+	}
+}

@@ -1,0 +1,264 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework.Storage;
+
+namespace DorneMex
+{
+	/// <summary>
+	/// Static wrapper over one StorageDevice and one open StorageContainer; every file operation is
+	/// a no-op, false or exception when no device is set or storage is unavailable.
+	/// </summary>
+	public static class Storage
+	{
+		/// <summary>
+		/// Occurs when an error occurs while using StorageDevice.
+		/// This can be the listener's way to check for device disconnects or similar.
+		/// </summary>
+		public static event Action StorageError = delegate { };
+
+		public static event Action<StorageDevice> ActiveStorageDeviceDisconnected = delegate { };
+
+		public static bool StorageAvailable { get; private set; }
+
+		private static StorageContainer currentContainer;
+		private static StorageDevice storageDevice;
+
+		/// <summary>
+		/// Disposes handles on the storage device and container.
+		/// </summary>
+		public static void Reset()
+		{
+			// Only clears state when a container was opened; a device set without a container
+			// stays set.
+			if (StorageAvailable && currentContainer != null)
+			{
+				currentContainer.Dispose();
+				currentContainer = null;
+				storageDevice = null;
+				StorageAvailable = false;
+			}
+		}
+
+		public static void OnStorageDeviceChanged(object sender, EventArgs e)
+		{
+			if (storageDevice == null)
+			{
+				StorageAvailable = false;
+				return;
+			}
+
+			// A reconnect of the same device makes storage available again without reopening the
+			// container.
+			if (!StorageAvailable && storageDevice != null && storageDevice.IsConnected)
+				StorageAvailable = true;
+			// Raises the disconnect event once per transition, since StorageAvailable is cleared
+			// before the next check.
+			if (StorageAvailable && !storageDevice.IsConnected)
+			{
+				StorageAvailable = false;
+				ActiveStorageDeviceDisconnected(storageDevice);
+			}
+		}
+
+		/// <summary>
+		/// Sets the active StorageDevice to a new one.
+		/// </summary>
+		/// <param name="device">StorageDevice to set Storage API to.</param>
+		/// <param name="containerName">Name of the container on the StorageDevice to use. Can be any string; 
+		/// a container will automatically be created if one with this name doesn't exist on the device.</param>
+		/// <param name="onDone">Action to execute once configuration is done  (device is ready for write/read).</param>
+		public static void SetActiveDevice(StorageDevice device, string containerName, Action onDone)
+		{
+			// Cleared first so a null device or a thrown exception leaves storage unavailable.
+			StorageAvailable = false;
+
+			try
+			{
+				storageDevice = device;
+
+				if (device != null)
+				{
+					// Set before the container opens, so calls made before onDone runs can reach a
+					// null container.
+					StorageAvailable = true;
+					storageDevice.BeginOpenContainer(
+						containerName,
+						ar =>
+						{
+							try
+							{
+								currentContainer = storageDevice.EndOpenContainer(ar);
+							}
+							catch (InvalidOperationException)
+							{
+								storageDevice = null;
+								currentContainer = null;
+								StorageError();
+							}
+
+							// Runs even when opening failed, so onDone must check StorageAvailable
+							// or the device rather than assume success.
+							onDone();
+						},
+						null);
+				}
+			}
+			catch (InvalidOperationException)
+			{
+				storageDevice = null;
+				currentContainer = null;
+				StorageError();
+			}
+		}
+
+		/// <summary>
+		/// Saves text to a file, overwriting if file already exists.
+		/// Will gently fail if StorageDevice isn't set.
+		/// </summary>
+		/// <param name="fileName">File name to save to.</param>
+		/// <param name="content">Data to save.</param>
+		public static void Save(string fileName, string content)
+		{
+			// IOException is swallowed, so a failed write leaves no sign to the caller.
+			if (storageDevice != null && StorageAvailable)
+				try
+				{
+					// Every container access locks on the type, serializing calls made from the
+					// async open callback and other threads.
+					lock (typeof(Storage))
+						writeText(fileName, content);
+				}
+				catch (InvalidOperationException)
+				{
+					storageDevice = null;
+					StorageError();
+				}
+				catch (IOException)
+				{ }
+		}
+
+		public static void CreateDirectory(string dirName)
+		{
+			if (storageDevice != null && StorageAvailable)
+				lock (typeof(Storage))
+					try
+					{
+						currentContainer.CreateDirectory(dirName);
+					}
+					catch (InvalidOperationException)
+					{
+						storageDevice = null;
+						StorageError();
+					}
+		}
+
+		public static bool FileExists(string fileName)
+		{
+			return checkExistence(fileName, ExistenceCheck.File);
+		}
+
+		public static bool DirectoryExists(string dirName)
+		{
+			return checkExistence(dirName, ExistenceCheck.Directory);
+		}
+
+		public static string Load(string fileName)
+		{
+			// Unlike Save and FileExists, Load throws when storage is unavailable; callers should
+			// check FileExists first.
+			if (storageDevice == null || !StorageAvailable)
+				throw new InvalidOperationException();
+
+			lock (typeof(Storage))
+				try
+				{
+					return readAllText(fileName);
+				}
+				catch (InvalidOperationException)
+				{
+					storageDevice = null;
+					StorageError();
+					// Rethrown after clearing the device, so callers see the failure and listeners
+					// are notified.
+					throw;
+				}
+		}
+
+		private enum ExistenceCheck
+		{
+			File,
+			Directory
+		}
+
+		private static bool checkExistence(string fileName, ExistenceCheck type)
+		{
+			if (storageDevice == null || !StorageAvailable)
+				return false;
+
+			try
+			{
+				lock (typeof(Storage))
+					if (type == ExistenceCheck.File)
+						return currentContainer.FileExists(fileName);
+					else
+						return currentContainer.DirectoryExists(fileName);
+			}
+			catch (InvalidOperationException)
+			{
+				storageDevice = null;
+				StorageError();
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// Loads a file and returns its contents.
+		/// </summary>
+		/// <param name="fileName">Name of File with contents</param>
+		/// <returns>File contents in a string.</returns>
+		private static string readAllText(string fileName)
+		{
+			using (var stream = currentContainer.OpenFile(fileName, FileMode.Open))
+				using (var sr = new StreamReader(stream))
+				{
+					// The first line is the stored hash; everything after it is the content.
+					string origHash = sr.ReadLine();
+					string contents = sr.ReadToEnd();
+
+					string hash = createHash(contents);
+					// A mismatch throws IOException, which Load passes on unchanged without
+					// clearing the device.
+					if (origHash != hash)
+						throw new IOException();
+
+					return contents;
+				}
+		}
+
+		/// <summary>
+		/// Writes content to a file, preceded by a line holding its hash.
+		/// </summary>
+		/// <param name="fileName">Name of File to be saved to.</param>
+		/// <param name="content">The Content to be saved.</param>
+		private static void writeText(string fileName, string content)
+		{
+			using (var stream = currentContainer.OpenFile(fileName, FileMode.Create))
+				using (var sw = new StreamWriter(stream))
+				{
+					string hash = createHash(content);
+					// WriteLine adds a newline after the hash, which ReadLine strips, so ReadToEnd
+					// gets exactly the written content.
+					sw.WriteLine(hash);
+
+					sw.Write(content);
+				}
+		}
+
+		private static string createHash(string text)
+		{
+			// string.GetHashCode is not guaranteed stable across runtimes, so files written under
+			// another runtime may fail the check.
+			return text.GetHashCode().ToString();
+		}
+	}
+}
