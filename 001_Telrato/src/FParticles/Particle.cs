@@ -237,7 +237,7 @@ namespace Telrato.FParticles
         {
             owner.PlayEmitterEffect(this.ActualPosX + this.Tex.Width / 2f,
                 this.ActualPosY + this.Tex.Height / 2f,
-                (float)this.dir, this.descriptor.disappearPlayEffect);
+                this.dir, this.descriptor.disappearPlayEffect);
         }
 
         private void onDisappearCamShake(ParticlesSystem owner)
@@ -434,14 +434,14 @@ namespace Telrato.FParticles
                 DorneMex.FVideo.XNAVideo.Instance.DrawPart(Tex, drawX, drawY, 0, 0, 0,
                     Tex.Width, (int)(this.Tex.Height - heightToBeRemoved), 0,
                     this.dir, this.alpha * this.randomAlpha, curBrightness, null, 1, 1,
-                    BlendEffect.normal, true);
+                    BlendEffect.None, true);
             }
             else
             {
                 DorneMex.FVideo.XNAVideo.Instance.Draw(Tex, drawX, drawY, 0,
                     this.descriptor.ignoreRotation ? 0 : this.rotation, this.dir,
                     this.alpha * this.randomAlpha, curBrightness, null,
-                    this.curScale, this.curScale, BlendEffect.normal, true);
+                    this.curScale, this.curScale, BlendEffect.None, true);
             }
         }
     }

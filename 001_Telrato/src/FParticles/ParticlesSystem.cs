@@ -1,6 +1,5 @@
 using Telrato.FEmitterEffects;
 using Telrato.FPhysics;
-using Telrato.DorneMex;
 using DorneMex;
 using System;
 using System.Collections.Generic;

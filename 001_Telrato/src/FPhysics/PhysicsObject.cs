@@ -1,5 +1,4 @@
 using Telrato.FEmitterEffects;
-using Telrato.DorneMex;
 using DorneMex;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -46,6 +46,8 @@ namespace Telrato.FPhysics
 	{
 		none,
 		fire,
-		electro
+		electro,
+		lantern_light = 4,
+		spawn_light = 8
 	}
 }
