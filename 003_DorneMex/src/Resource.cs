@@ -28,11 +28,12 @@ namespace DorneMex
         public static void ReloadStream(string key)
         {
             // Overwrites the entry with a fresh stream, so use it only for keys loaded through
-            // LoadStream; absent keys are ignored.
+            // LoadStream; absent keys are ignored. Like LoadStream it reads the path as given: the
+            // standardized key is written with '\', which is no path separator on Linux.
             var keyStandardized = StringHelp.CleanUpRelativeDirs(key);
 
             if (cache.ContainsKey(keyStandardized))
-                cache[keyStandardized] = loadPathIntoMemory(keyStandardized);
+                cache[keyStandardized] = loadPathIntoMemory(key);
         }
 
         static T getFromCache<T>(string key, Func<T> loadFunc)

@@ -268,7 +268,8 @@ namespace Telrato.FEmitterEffects
 
         /// <summary>
         /// Inactive managed effects are removed first, iterating backwards so removal does not
-        /// shift unvisited entries; the rest are then updated.
+        /// shift unvisited entries; the rest are then updated, over a copy of the list, because an
+        /// emitter's new physics object adds its own effects; those are first updated next frame.
         /// </summary>
         public void Update(float timeFactor)
         {
@@ -280,7 +281,7 @@ namespace Telrato.FEmitterEffects
                 }
             }
 
-            foreach (EmitterEffect em in this.allEffects)
+            foreach (EmitterEffect em in this.allEffects.ToArray())
             {
                 em.Update(timeFactor);
             }
@@ -294,8 +295,8 @@ namespace Telrato.FEmitterEffects
 
         /// <summary>
         /// Keys are file names without extension prefixed by their subfolder path, e.g. a file in
-        /// "blood" named "splash" becomes the "blood" + "splash" path key; a duplicate key makes
-        /// Add throw.
+        /// "blood" named "splash" becomes the "blood" + "splash" path key, written Windows-style
+        /// as CreateEffect looks it up; a duplicate key makes Add throw.
         /// </summary>
         private void recursiveLoadEffectDescriptors(string curDirectory, string prefix)
         {
@@ -311,7 +312,7 @@ namespace Telrato.FEmitterEffects
 
                     EmitterEffectDescriptor descriptor = new EmitterEffectDescriptor(
                         XDocument.Load(file), this.refParticles);
-                    this.effectDescriptors.Add(StringHelp.AppendPath(prefix, StringHelp.GetName(path)), descriptor);
+                    this.effectDescriptors.Add(StringHelp.AppendPath(prefix, StringHelp.GetName(path)).ToWindowsPath(), descriptor);
                 }
             }
 

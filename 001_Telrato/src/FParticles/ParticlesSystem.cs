@@ -103,11 +103,12 @@ namespace Telrato.FParticles
 		 */
 		public void Update(float timeFactor, float camX, float camY)
 		{
-			// Particles are updated in place here and removed only afterwards in destroyParticles,
-			// because removing during the foreach would invalidate the enumerator.
+			// Particles are updated in place here and removed only afterwards in destroyParticles.
+			// Each layer is walked over a copy, because a particle's disappear effect can create
+			// particles in that same layer; those are first updated next frame.
 			foreach (List<int> particles in activeParticles.Values)
 			{
-				foreach(int i in particles)
+				foreach(int i in particles.ToArray())
 				{
 					allParticles[i].Update(timeFactor, camX, camY, this);
 				}

@@ -74,6 +74,7 @@ namespace Telrato.FPhysics
 
 		public bool highPriority;
 
+		[XmlIgnore]
 		public Texture2D texture;
 
 		public CustomShape customShape;

@@ -248,8 +248,20 @@ namespace Telrato.FPhysics
 			}
 		}
 
+		/// <summary>
+		/// Joins parent and child with an angle joint at (relPosX, relPosY) from the parent's
+		/// centre, swinging through maxAngle degrees as descriptor angle joints do. softness is
+		/// dropped: the physics engine's angle joint has no setting it could map to.
+		/// </summary>
 		public void CreateJoint(PhysicsObject parent, PhysicsObject child, float relPosX, float relPosY, float maxAngle, float softness)
 		{
+			PhysicsJointDescriptor angleJoint = new PhysicsJointDescriptor()
+			{
+				type = PhysicsJointType.Revolute,
+				offset = new Vec2() { x = relPosX, y = relPosY },
+				maxAngle = maxAngle
+			};
+			angleJoint.CreateJoint(this.World, parent, child, parent.CenterX, parent.CenterY, 1);
 		}
 
 		public void CreateStaticObject(float posX, float posY, float width, float height)
