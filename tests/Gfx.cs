@@ -23,6 +23,7 @@ public static class Gfx
     static readonly Lazy<bool> started = new Lazy<bool>(Start);
 
     public static GraphicsDevice Device { get; private set; }
+    public static GameServiceContainer Services { get; private set; }
 
     static bool Start()
     {
@@ -33,6 +34,7 @@ public static class Gfx
             new GraphicsDeviceManager(game);
             game.RunOneFrame();
             Device = game.GraphicsDevice;
+            Services = game.Services;
             XNAVideo.Instance.Init(Device);
             Resource.GraphicsDevice = Device;
             ready.Set();

@@ -75,12 +75,12 @@ public class Scene : ICamShake, ICollidesWithLevel, ICollidesWithWater, ICollide
     });
 
     /// <summary>Bounding box (left, top, right, bottom, inclusive) and count of the pixels brighter than min.</summary>
-    public static (int left, int top, int right, int bottom, int count) Lit(Color[] px, int min = 127)
+    public static (int left, int top, int right, int bottom, int count) Lit(Color[] px, int min = 127, int width = Width)
     {
         var lit = Enumerable.Range(0, px.Length).Where(i => px[i].R > min).ToList();
         if (lit.Count == 0)
             return (-1, -1, -1, -1, 0);
-        return (lit.Min(i => i % Width), lit.Min(i => i / Width), lit.Max(i => i % Width), lit.Max(i => i / Width), lit.Count);
+        return (lit.Min(i => i % width), lit.Min(i => i / width), lit.Max(i => i % width), lit.Max(i => i / width), lit.Count);
     }
 
     public class Pond : IPhysicsWater

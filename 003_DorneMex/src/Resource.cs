@@ -61,7 +61,7 @@ namespace DorneMex
             {
                 return new Font(
                     XDocument.Load(path),
-                    texPath => LoadTex(StringHelp.GetDirectory(path).AppendPath(texPath))
+                    texPath => LoadTex(Path.Combine(Path.GetDirectoryName(path), texPath))
                     );
             });
         }

@@ -201,8 +201,10 @@ namespace DorneMex.FVideo
             areas.Sort(new RenderTargetRectComparer());
             foreach (var rtRect in areas)
             {
-                // The factor is applied before the rect's effect is handed to the batch.
-                rtRect.SetEffectFactor();
+                // The factor is applied before the rect's effect is handed to the batch; areas without
+                // an effect (sorted first) have none to set.
+                if (rtRect.Effect != null)
+                    rtRect.SetEffectFactor();
                 RenderRenderTarget(fromRenderTarget, rtRect.Effect, alpha, rtRect.Rect.Left, rtRect.Rect.Top, rtRect.Rect.Width, rtRect.Rect.Height);
             }
         }
@@ -398,7 +400,7 @@ namespace DorneMex.FVideo
                     break;
 
                 case BlendEffect.LightSpot:
-                    graphicsDevice.BlendState = standardBlend;
+                    graphicsDevice.BlendState = lightEffectBlend;
                     break;
             }
             curBlendEffect = blendEffect;
