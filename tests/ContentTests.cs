@@ -66,6 +66,9 @@ public class ContentTests
             Assert.Throws<ContentLoadException>(() => content.LoadStream("missing"));
         }
         zipped.Dispose();
+        DorneMex.Files.XNAFiles.RootDirectory = root;
+        Assert.Equal(new[] { "fonts/a.xnb" }, DorneMex.Files.XNAFiles.EnumerateFiles("fonts"));
+        Assert.Equal(new[] { "fonts/deep" }, DorneMex.Files.XNAFiles.EnumerateDirectories("fonts"));
     }
 
     [Fact]

@@ -47,12 +47,12 @@ namespace DorneMex
             if (curSpeed > targetSpeed)
             {
                 // Deceleration applies while speed shrinks toward zero, acceleration while it
-                // grows away; at exactly zero, rising uses deceleration.
+                // grows away; from exactly zero, speeding up either way uses acceleration.
                 thisAccel = (curSpeed > 0) ? deceleration : acceleration;
             }
             else 
             {
-                thisAccel = (curSpeed > 0) ? acceleration : deceleration;
+                thisAccel = (curSpeed >= 0) ? acceleration : deceleration;
             }
 
             if (curSpeed < targetSpeed)

@@ -56,8 +56,8 @@ namespace DorneMex
             float minOfOtherAxis, maxOfOtherAxis;
             other.GetMaxExtentsOnAxis(axisX, axisY, out minOfOtherAxis, out maxOfOtherAxis);
 
-            // Inclusive comparisons: projections meeting at a single point count as overlapping.
-            bool doIntersectOnAxis = (minOfThisAxis <= maxOfOtherAxis  && maxOfThisAxis >= minOfOtherAxis);
+            // Strict comparisons: projections meeting at a single point do not overlap.
+            bool doIntersectOnAxis = (minOfThisAxis < maxOfOtherAxis  && maxOfThisAxis > minOfOtherAxis);
 
             return doIntersectOnAxis;
         }

@@ -256,9 +256,10 @@ namespace DorneMex
 
 		private static string createHash(string text)
 		{
-			// string.GetHashCode is not guaranteed stable across runtimes, so files written under
-			// another runtime may fail the check.
-			return text.GetHashCode().ToString();
+			// A CRC-32 of the text's UTF-8 bytes: unlike string.GetHashCode, which .NET randomizes
+			// per process, it is the same in every run.
+			using (var bytes = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(text)))
+				return new ionic.utils.zip.CRC32().GetCrc32(bytes).ToString();
 		}
 	}
 }

@@ -47,12 +47,12 @@ namespace DorneMex
 			for (int i = 0; i < max && !string.IsNullOrEmpty(str); i++)
 			{
 				int splitAt = chars.Select(c => str.LastIndexOf(c)).Max();
-				// When no separator remains the partial results are dropped and only the remainder
-				// is returned.
+				// When no separator remains, splitting stops and the parts found so far are kept.
 				if (splitAt == -1)
-					return new[] { str };
+					break;
 
-				ret.Add(str.Substring(splitAt + 1));
+				// Parts are found right to left and inserted at the front to keep their order.
+				ret.Insert(0, str.Substring(splitAt + 1));
 				str = str.Substring(0, splitAt);
 			}
 			ret.Insert(0, str); // the first part, remainder of string
