@@ -61,6 +61,12 @@ public class TelratoTests
         stream.SetPosition(200, 50);
         Assert.Equal((197, 47, 202, 52), Box(Scene.Lit(s.Frame(), 0)));
         Assert.Equal(1, effects.EffectCount);
+        // A stopped stream spawns no more.
+        var stopped = effects.CreateEffect(100, 100, 1, "sub/puff.xml");
+        stopped.Fire();
+        stopped.Stop();
+        s.Update(4);
+        Assert.Equal(6 + 1, s.LiveParticles);
         effects.ClearEffects();
         Assert.Equal(0, effects.EffectCount);
         s.P.ParticlesSystem.ClearParticles();
@@ -188,6 +194,16 @@ public class TelratoTests
         Assert.Equal((49, 79, 50, 80), Box(Scene.Lit(s.Frame(camX: 50, camY: 20))));
         Assert.Equal(0, Scene.Lit(s.Frame(camX: -1300)).count);
         Assert.Equal(0, Scene.Lit(Gfx.Render(Scene.Width, Scene.Height, () => ps.Draw(DrawingOrder.Foreground, 0, 0, 1, 1))).count);
+        ps.ClearParticles();
+        // Nothing is drawn during the show delay, and the time to live only counts after it.
+        s.P.EmitterSystem.SpawnDispersion(100, 100, 0, 0, TileDispersion.Crops);
+        Assert.Equal(0, Scene.Lit(s.Frame()).count);
+        s.Update(2);
+        Assert.True(Scene.Lit(s.Frame(), 0).count > 0);
+        s.Update(18);
+        Assert.Equal(1, s.LiveParticles);
+        s.Update();
+        Assert.Equal(0, s.LiveParticles);
     });
 
     [Fact]
@@ -233,6 +249,14 @@ public class TelratoTests
         other.ApplyDamage(5);
         s.Update();
         Assert.True(other.Dispose);
+        // Enemies hurt only after the first two time units.
+        var kicked = s.Create("crate.xml", 200, 100);
+        kicked.HurtByEnemy();
+        s.Update(2);
+        Assert.False(kicked.Dispose);
+        kicked.HurtByEnemy();
+        s.Update();
+        Assert.True(kicked.Dispose);
         var torch = s.Create("props/torch.xml", 100, 100);
         torch.FadeOut();
         Assert.Equal(10, torch.TimeToLive);
