@@ -97,7 +97,7 @@ namespace FarseerPhysics.Dynamics
     {
         internal readonly List<Body> BodyList = new List<Body>();
 
-        public Vector2 Gravity { get; set; }
+        internal Vector2 Gravity { get; private set; }
         public List<Joint> JointList { get; } = new List<Joint>();
 
         public World(Vector2 gravity)
@@ -125,13 +125,13 @@ namespace FarseerPhysics.Dynamics
         private readonly World world;
         private readonly HashSet<Fixture> touching = new HashSet<Fixture>();
 
-        public object UserData { get; set; }
-        public List<Fixture> FixtureList { get; } = new List<Fixture>();
+        internal object UserData { get; private set; }
+        internal List<Fixture> FixtureList { get; } = new List<Fixture>();
         public BodyType BodyType { get; set; }
         public Vector2 Position { get; set; }
         public float Rotation { get; set; }
         public Vector2 LinearVelocity { get; set; }
-        public float AngularVelocity { get; set; }
+        internal float AngularVelocity { get; private set; }
         public bool Enabled { get; set; } = true;
         public bool SleepingAllowed { get; set; } = true;
         public bool IgnoreGravity { get; set; }
@@ -143,7 +143,7 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>Area times density of the fixtures; a body without mass counts as 1.</summary>
-        public float Mass
+        internal float Mass
         {
             get
             {
@@ -153,7 +153,7 @@ namespace FarseerPhysics.Dynamics
         }
 
         /// <summary>Mass times the mean squared distance of the vertices from the body's origin.</summary>
-        public float Inertia
+        internal float Inertia
         {
             get
             {
@@ -237,7 +237,7 @@ namespace FarseerPhysics.Dynamics
     {
         public Body Body { get; private set; }
         public Shape Shape { get; private set; }
-        public object UserData { get; set; }
+        internal object UserData { get; private set; }
         public float Friction { get; set; }
         public float Restitution { get; set; }
         public Category CollisionCategories { get; set; } = Category.Cat1;
