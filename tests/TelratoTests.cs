@@ -47,7 +47,8 @@ public class TelratoTests
         effects.DestroyEffect(burst);
         s.P.ParticlesSystem.ClearParticles();
 
-        // A stream waits out its activation delay, then spawns particleRate per time unit until its active time ends.
+        // A stream waits out its activation delay, then spawns particleRate per time unit until its active time ends:
+        // its first particle as soon as the delay has elapsed.
         var stream = effects.CreateEffect(100, 100, 1, "stream.xml");
         stream.Fire();
         var counts = new List<int>();
@@ -56,7 +57,7 @@ public class TelratoTests
             s.Update();
             counts.Add(s.LiveParticles);
         }
-        Assert.Equal(new[] { 0, 0, 2, 4, 6, 6 }, counts);
+        Assert.Equal(new[] { 0, 1, 3, 5, 7, 7 }, counts);
         // Its particles hold their place relative to the effect.
         stream.SetPosition(200, 50);
         Assert.Equal((197, 47, 202, 52), Box(Scene.Lit(s.Frame(), 0)));
@@ -66,7 +67,7 @@ public class TelratoTests
         stopped.Fire();
         stopped.Stop();
         s.Update(4);
-        Assert.Equal(6 + 1, s.LiveParticles);
+        Assert.Equal(7 + 1, s.LiveParticles);
         effects.ClearEffects();
         Assert.Equal(0, effects.EffectCount);
         s.P.ParticlesSystem.ClearParticles();
@@ -290,6 +291,8 @@ public class TelratoTests
         var lamp = s.Create("props/torch.xml", 150, 50, PhysicsParticleEffectType.lantern_light);
         s.Update(2);
         Assert.InRange(s.Frame()[(int)lamp.CenterY * Scene.Width + (int)lamp.CenterX].R, 101, 102);
+        // An object's own effects are updated once a frame: each puff (rate 0.5) has made one particle so far.
+        Assert.Equal(3 + 5, s.LiveParticles);
     });
 
     [Fact]
@@ -301,6 +304,13 @@ public class TelratoTests
         s.Update(2);
         Assert.Equal(8, s.P.PhysicsSystem.PhysicsObjects);
         s.Update(9);
+        Assert.Equal(3, s.P.PhysicsSystem.PhysicsObjects);
+        // Objects without a time to live are culled first, fading over their fadeOutTime (2).
+        for (int i = 0; i < 4; i++)
+            s.Create("crate.xml", 20 * i, 50);
+        s.Update(2);
+        Assert.Equal(7, s.P.PhysicsSystem.PhysicsObjects);
+        s.Update();
         Assert.Equal(3, s.P.PhysicsSystem.PhysicsObjects);
     });
 
@@ -326,8 +336,12 @@ public class TelratoTests
         var added = (RevoluteJoint)joints.Last();
         Assert.Equal((205, 97, true), (Point(added.WorldAnchorA).Item1, Point(added.WorldAnchorA).Item2, added.LimitEnabled));
         Assert.Equal(0.524f, added.UpperLimit, 0.001f);
-        Assert.Equal(3 * 4, Scene.Lit(Gfx.Render(Scene.Width, Scene.Height,
-            () => physics.DrawJoints(0, 0, Gfx.Texture(2, 2, Microsoft.Xna.Framework.Color.White)))).count);
+        var tex = Gfx.Texture(2, 2, Microsoft.Xna.Framework.Color.White);
+        var marks = Scene.Lit(Gfx.Render(Scene.Width, Scene.Height, () => physics.DrawJoints(0, 0, tex)));
+        Assert.Equal(3 * 4, marks.count);
+        // The marks move with the camera.
+        Assert.Equal((marks.left - 50, marks.top - 20, marks.right - 50, marks.bottom - 20),
+            Box(Scene.Lit(Gfx.Render(Scene.Width, Scene.Height, () => physics.DrawJoints(50, 20, tex)))));
         physics.ClearPhysics();
         Assert.Empty(joints);
     });

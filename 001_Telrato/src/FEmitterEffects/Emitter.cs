@@ -38,9 +38,8 @@ namespace Telrato.FEmitterEffects
             {
                 this.curTTL = this.descriptor.activeTime.GetValue();
             }
-            // Starting at one gap minus the delay means the first particle comes as soon as the
-            // delay has elapsed.
-            this.curDelay = -this.activationDelay + this.delayBetweenParticles;
+            // Starting at one gap means the first particle comes as soon as the delay has elapsed.
+            this.curDelay = this.delayBetweenParticles;
             this.Active = true;
             // A zero-time update lets an undelayed emitter spawn in the same frame it fires.
             this.Update(0, posX, posY, oldX, oldY, dirFactor, flip, angle, effect);

@@ -37,6 +37,8 @@ namespace Telrato.FPhysics
 		private float invincibleTime;
 		
 		float originalTimeToLive;
+		// Set by the descriptor's timeToLive, or once FadeOut or Disappear is called.
+		bool expires;
 		float alpha;
 		float brightness;
 
@@ -143,6 +145,7 @@ namespace Telrato.FPhysics
 			{
 				originalTimeToLive = this.descriptor.timeToLive.GetValue();
 				TimeToLive = originalTimeToLive;
+				expires = true;
 			}
 
 			// For the first two time units, neither bullets nor enemies reduce health.
@@ -225,12 +228,14 @@ namespace Telrato.FPhysics
 
 		public void FadeOut()
 		{
-			TimeToLive = Math.Min(TimeToLive, descriptor.fadeOutTime);
+			TimeToLive = expires ? Math.Min(TimeToLive, descriptor.fadeOutTime) : descriptor.fadeOutTime;
+			expires = true;
 		}
 
 		public void Disappear()
 		{
 			TimeToLive = 0f;
+			expires = true;
 		}
 
 		public void Update(float timeFactor, float spectatorPosX)
@@ -292,7 +297,6 @@ namespace Telrato.FPhysics
 				effect.SetPosition(CenterX, CenterY, oldX, oldY);
 				effect.SetDirection(flip);
 				effect.SetAngle(rot);
-				effect.Update(timeFactor);
 			}
 		}
 
@@ -395,7 +399,7 @@ namespace Telrato.FPhysics
 
 		void checkTimeToLive(float timeFactor)
 		{
-			if (descriptor.timeToLive.active)
+			if (expires)
 			{
 				TimeToLive -= timeFactor;
 

@@ -395,7 +395,7 @@ namespace Telrato.FPhysics
 			foreach (FarseerPhysics.Dynamics.Joints.Joint jointList in this.World.JointList)
 			{
 				Microsoft.Xna.Framework.Vector2 vector2 = Conversion.FromFarseer(jointList.WorldAnchorA);
-				DorneMex.FVideo.XNAVideo.Instance.Draw(jointTex, vector2.X - (float)jointTex.Width / 2f, vector2.Y - (float)jointTex.Height / 2f, 0f);
+				DorneMex.FVideo.XNAVideo.Instance.Draw(jointTex, vector2.X - camX - (float)jointTex.Width / 2f, vector2.Y - camY - (float)jointTex.Height / 2f, 0f);
 			}
 		}
 
