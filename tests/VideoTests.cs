@@ -15,8 +15,11 @@ public class VideoTests
 {
     static XNAVideo Video => XNAVideo.Instance;
 
-    /// <summary>An effect without shaders (MGFX, shared/notes/monogame.md) with effectFactor (EFFECT_FACTOR), time (TIME) and tex (TEX0).</summary>
-    public static Effect MakeEffect()
+    /// <summary>
+    /// An effect without shaders (MGFX, shared/notes/monogame.md) with effectFactor (EFFECT_FACTOR), time (TIME) and tex (TEX0);
+    /// given channels, its pass has a blend state that writes only those.
+    /// </summary>
+    public static Effect MakeEffect(ColorWriteChannels? write = null)
     {
         var body = new MemoryStream();
         var w = new BinaryWriter(body);
@@ -44,9 +47,15 @@ public class VideoTests
         w.Write("");
         w.Write(0);
         w.Write(-1L);
-        w.Write(new byte[3]);
+        w.Write(write.HasValue);
+        if (write.HasValue)
+        {
+            w.Write(new byte[] { 0, 1, 0, 255, 255, 255, 255, 0, 1, 0, (byte)write.Value, 15, 15, 15 });
+            w.Write(-1);
+        }
+        w.Write(new byte[2]);
         w.Write(Encoding.ASCII.GetBytes("MGFX"));
-        byte[] header = Encoding.ASCII.GetBytes("MGFX").Concat(new byte[] { 10, 0 }).Concat(BitConverter.GetBytes(0x07654321)).ToArray();
+        byte[] header = Encoding.ASCII.GetBytes("MGFX").Concat(new byte[] { 10, 0 }).Concat(BitConverter.GetBytes(0x07654321 + (int)(write ?? 0))).ToArray();
         return new Effect(Gfx.Device, header.Concat(body.ToArray()).ToArray());
     }
 
@@ -83,6 +92,41 @@ public class VideoTests
         // Soft positions are not snapped to whole pixels.
         var soft = Row(Gfx.Render(8, 4, () => Video.Draw(white, 1.75f, 0, 0, 0, 1, 1, 1, null, 1, 1, BlendEffect.None, true)), 8, 0);
         Assert.Equal((0, 255, 255), (soft[1].R, soft[2].R, soft[3].R));
+    });
+
+    [Fact]
+    public void D1_BlendAndEffectAcrossDrawsAndFrames() => Gfx.Run(() =>
+    {
+        Texture2D blue = Gfx.Texture(1, 1, Color.Blue), white = Gfx.Texture(1, 1, Color.White),
+            grey = Gfx.Texture(1, 1, new Color(100, 100, 100)), orange = Gfx.Texture(1, 1, new Color(200, 50, 0));
+        Effect effect = MakeEffect(), redOnly = MakeEffect(ColorWriteChannels.Red);
+        void halfWhiteOverBlue()
+        {
+            Video.Draw(blue, 0, 0, 0);
+            Video.Draw(white, 0, 0, 0, 0, 1, 0.5f);
+        }
+        void light() => Video.Draw(grey, 3, 0, 0, 0, 1, 1, 1, null, 1, 1, BlendEffect.LightSpot);
+        // None draws with the frame's blend after a LightSpot draw, in the same frame and the next.
+        var px = Gfx.Render(4, 1, () =>
+        {
+            light();
+            halfWhiteOverBlue();
+            light();
+        });
+        Assert.Equal(new Color(127, 127, 255), px[0]);
+        Assert.Equal(new Color(127, 127, 255), Gfx.Render(4, 1, halfWhiteOverBlue)[0]);
+        // LightSpot holds when the same draw switches Effect, and for the next draw through it.
+        px = Gfx.Render(4, 1, () =>
+        {
+            Video.Draw(orange, 1, 0, 0);
+            Video.Draw(orange, 2, 0, 0);
+            Video.Draw(grey, 1, 0, 0, 0, 1, 1, 1, effect, 1, 1, BlendEffect.LightSpot);
+            Video.Draw(grey, 2, 0, 0, 0, 1, 1, 1, effect, 1, 1, BlendEffect.LightSpot);
+        });
+        Assert.Equal((new Color(200, 100, 100), new Color(200, 100, 100)), (px[1], px[2]));
+        // An Effect drawn last in one frame and first in the next is used in both.
+        for (int frame = 0; frame < 2; frame++)
+            Assert.Equal(Color.Red, Gfx.Render(4, 1, () => Video.Draw(white, 0, 0, 0, 0, 1, 1, 1, redOnly))[0]);
     });
 
     [Fact]
@@ -136,23 +180,30 @@ public class VideoTests
         Assert.Equal((20, 4, 24, 12, 16), text("il", TextAlignmentEnum.Left, 100, (int i, out float x, out float y) => { x = 0; y = i * 5; }));
         Assert.Equal(0, Scene.Lit(Gfx.Render(64, 32, () => { }), 127, 64).count);
 
-        // The same font as content: its XML as a stream asset, each letter a Texture2D asset.
-        string root = ContentTests.TempDir();
-        Directory.CreateDirectory(Path.Combine(root, "fonts"));
-        File.WriteAllBytes(Path.Combine(root, "fonts", "font.xnb"), ContentTests.Xnb(File.ReadAllBytes(Path.Combine(Gfx.Content, "fonts", "font.xml"))));
-        foreach (string png in Directory.GetFiles(Path.Combine(Gfx.Content, "fonts"), "*.png"))
+        // The same font as content, under an absolute root and under one relative to the program:
+        // its XML as a stream asset, each letter a Texture2D asset.
+        string root = ContentTests.TempDir(), relative = Path.GetRandomFileName();
+        string[] dirs = { Path.Combine(root, "ui", "fonts", "tiny"), Path.Combine(AppContext.BaseDirectory, relative, "ui", "fonts", "small") };
+        foreach (string dir in dirs)
         {
-            Texture2D letter = Resource.LoadTex(png);
-            var texture = new MemoryStream();
-            var w = new BinaryWriter(texture);
-            foreach (int i in new[] { 0, letter.Width, letter.Height, 1, letter.Width * letter.Height * 4 })
-                w.Write(i);
-            w.Write(new byte[letter.Width * letter.Height * 4]);
-            File.WriteAllBytes(Path.Combine(root, "fonts", Path.GetFileName(png) + ".xnb"),
-                ContentTests.Xnb(texture.ToArray(), "Microsoft.Xna.Framework.Content.Texture2DReader"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllBytes(Path.Combine(dir, "font.xnb"), ContentTests.Xnb(File.ReadAllBytes(Path.Combine(Gfx.Content, "fonts", "font.xml"))));
+            foreach (string png in Directory.GetFiles(Path.Combine(Gfx.Content, "fonts"), "*.png"))
+            {
+                Texture2D letter = Resource.LoadTex(png);
+                var texture = new MemoryStream();
+                var w = new BinaryWriter(texture);
+                foreach (int i in new[] { 0, letter.Width, letter.Height, 1, letter.Width * letter.Height * 4 })
+                    w.Write(i);
+                w.Write(new byte[letter.Width * letter.Height * 4]);
+                File.WriteAllBytes(Path.Combine(dir, Path.GetFileName(png) + ".xnb"),
+                    ContentTests.Xnb(texture.ToArray(), "Microsoft.Xna.Framework.Content.Texture2DReader"));
+            }
         }
-        Font fromContent = Resource.LoadFont("fonts/font", new ContentManager(Gfx.Services, root));
+        Font fromContent = Resource.LoadFont("ui/fonts/tiny/font", new ContentManager(Gfx.Services, root));
         Assert.Equal((14f, 6f), (fromContent.GetTextWidth("il w"), fromContent.GetCharHeight()));
+        Assert.Equal(14f, Resource.LoadFont("ui/fonts/small/font", new ContentManager(Gfx.Services, relative)).GetTextWidth("il w"));
+        Directory.Delete(Path.Combine(AppContext.BaseDirectory, relative), true);
     });
 
     [Fact]

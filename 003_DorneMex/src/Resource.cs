@@ -72,7 +72,7 @@ namespace DorneMex
             {
                 return new Font(
                     XDocument.Load(content.LoadStream(path)),
-                    p => content.Load<Texture2D>(StringHelp.GetDirectory(path).AppendPath(p))
+                    p => content.Load<Texture2D>(Path.Combine(Path.GetDirectoryName(path), p))
                     );
             });
         }

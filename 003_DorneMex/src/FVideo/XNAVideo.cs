@@ -85,9 +85,6 @@ namespace DorneMex.FVideo
             this.graphicsDevice = graphicsDevice;
             spriteBatch = new SpriteBatch(graphicsDevice);
             fontEngine = new FontEngine(this);
-            // Whatever blend state the device holds at Init becomes the state restored for
-            // BlendEffect.None.
-            standardBlend = graphicsDevice.BlendState;
             lightEffectBlend = createLightEffectBlend();
         }
 
@@ -105,8 +102,10 @@ namespace DorneMex.FVideo
         public void BeginFrame()
         {
             // Immediate mode sends each draw at once, so device blend state set just before a draw
-            // applies to that draw alone.
-            spriteBatch.Begin(SpriteSortMode.Immediate, NonPremultiplied ? BlendState.NonPremultiplied : BlendState.AlphaBlend);
+            // applies to that draw alone. The frame's blend is the one BlendEffect.None restores.
+            standardBlend = NonPremultiplied ? BlendState.NonPremultiplied : BlendState.AlphaBlend;
+            spriteBatch.Begin(SpriteSortMode.Immediate, standardBlend);
+            curEffect = null;
             activateBlendEffect(graphicsDevice, BlendEffect.None);
         }
 
@@ -157,12 +156,12 @@ namespace DorneMex.FVideo
                 origin = new Vector2((float)(int)origin.X, (float)(int)origin.Y);
             }
             
-            activateBlendEffect(graphicsDevice, blendEffect);
             // A SpriteBatch effect is fixed at Begin, so changing shaders means ending and
             // restarting the batch.
             if (effect != curEffect)
                 restartSpriteBatch(effect);
             curEffect = effect;
+            activateBlendEffect(graphicsDevice, blendEffect);
             spriteBatch.Draw(myTex, destOrg, new Rectangle(partleft, parttop, partwidth, partheight), color,
                 rotationangle, origin, new Vector2(scaleX, scaleY), spriteEffect, 0);
         }
@@ -171,11 +170,15 @@ namespace DorneMex.FVideo
         {
             spriteBatch.End();
             beginSpriteBatch(effect);
+            // The new batch put its own blend on the device; the frame's blend goes back on.
+            graphicsDevice.BlendState = standardBlend;
+            curBlendEffect = BlendEffect.None;
         }
 
         private void beginSpriteBatch(Effect effect)
         {
-            // Restarts always use AlphaBlend, whatever NonPremultiplied selected in BeginFrame.
+            // The batch begins with AlphaBlend, whatever NonPremultiplied selected in BeginFrame;
+            // restartSpriteBatch then puts the frame's blend back on.
             spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, null, null, null, effect);
         }
 
