@@ -57,8 +57,9 @@ public class HelperTests
         // A device lost mid-use is dropped with StorageError; so is one that can't open its container.
         device.IsConnected = false;
         Storage.Save("game.txt", "lost");
-        Storage.SetActiveDevice(new StorageDevice(folder) { IsConnected = false }, "save", () => { });
+        Storage.SetActiveDevice(new StorageDevice(folder) { IsConnected = false }, "save", () => done = Storage.StorageAvailable);
         Assert.Equal(2, errors);
+        Assert.False(done || Storage.StorageAvailable);
         Storage.ActiveStorageDeviceDisconnected -= onDisconnect;
         Storage.StorageError -= onError;
 
@@ -163,6 +164,9 @@ public class HelperTests
         Assert.Equal(("a\\b", "", "c.xml", "c", "xml"), ("a/b/c.xml".GetDirectory(), "c.xml".GetDirectory(), "a/b/c.xml".GetName(),
             "a/b/c.xml".GetNameWithoutExtension(), "a/b/c.xml".GetExtension()));
         Assert.Equal(("c", "a\\b"), ("a/b/../../c/".CleanUpRelativeDirs(), "a/b/".ToWindowsPath()));
+        // A folder name with dots collapses whole; ".." never collapses with another "..".
+        Assert.Equal(("gfx\\z.png", "font.xml", "..\\..\\a"),
+            ("gfx/v1.2/../z.png".CleanUpRelativeDirs(), "gfx/fonts.hd/../font.xml".GetName(), "../../a".CleanUpRelativeDirs()));
         string dir = ContentTests.TempDir();
         Directory.CreateDirectory(Path.Combine(dir, "sub"));
         File.WriteAllText(Path.Combine(dir, "f.txt"), "");

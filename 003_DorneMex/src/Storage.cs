@@ -93,6 +93,7 @@ namespace DorneMex
 							{
 								storageDevice = null;
 								currentContainer = null;
+								StorageAvailable = false;
 								StorageError();
 							}
 
@@ -107,6 +108,7 @@ namespace DorneMex
 			{
 				storageDevice = null;
 				currentContainer = null;
+				StorageAvailable = false;
 				StorageError();
 			}
 		}
