@@ -305,12 +305,12 @@ public class TelratoTests
         Assert.Equal(8, s.P.PhysicsSystem.PhysicsObjects);
         s.Update(9);
         Assert.Equal(3, s.P.PhysicsSystem.PhysicsObjects);
-        // Objects without a time to live are culled first, fading over their fadeOutTime (2).
+        // Objects without a time to live are culled after those with one, and then fade too.
         for (int i = 0; i < 4; i++)
             s.Create("crate.xml", 20 * i, 50);
         s.Update(2);
         Assert.Equal(7, s.P.PhysicsSystem.PhysicsObjects);
-        s.Update();
+        s.Update(9);
         Assert.Equal(3, s.P.PhysicsSystem.PhysicsObjects);
     });
 

@@ -37,8 +37,6 @@ namespace Telrato.FPhysics
 		private float invincibleTime;
 		
 		float originalTimeToLive;
-		// Set by the descriptor's timeToLive, or once FadeOut or Disappear is called.
-		bool expires;
 		float alpha;
 		float brightness;
 
@@ -145,7 +143,12 @@ namespace Telrato.FPhysics
 			{
 				originalTimeToLive = this.descriptor.timeToLive.GetValue();
 				TimeToLive = originalTimeToLive;
-				expires = true;
+			}
+			else
+			{
+				// Without a time to live the object lasts until the object limit tells it to fade
+				// out or disappear, and it is culled after those that have one.
+				TimeToLive = float.MaxValue;
 			}
 
 			// For the first two time units, neither bullets nor enemies reduce health.
@@ -228,14 +231,12 @@ namespace Telrato.FPhysics
 
 		public void FadeOut()
 		{
-			TimeToLive = expires ? Math.Min(TimeToLive, descriptor.fadeOutTime) : descriptor.fadeOutTime;
-			expires = true;
+			TimeToLive = Math.Min(TimeToLive, descriptor.fadeOutTime);
 		}
 
 		public void Disappear()
 		{
 			TimeToLive = 0f;
-			expires = true;
 		}
 
 		public void Update(float timeFactor, float spectatorPosX)
@@ -399,7 +400,7 @@ namespace Telrato.FPhysics
 
 		void checkTimeToLive(float timeFactor)
 		{
-			if (expires)
+			if (TimeToLive < float.MaxValue)
 			{
 				TimeToLive -= timeFactor;
 
