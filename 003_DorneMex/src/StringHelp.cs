@@ -143,8 +143,9 @@ namespace DorneMex
 			string dirArrows = str.ToWindowsPath();
 
 			// Removes a "name\..\" pair, the whole name with any dots in it, where the name is not
-			// ".." itself; repeated until nothing changes so nested ones like "a\b\..\..\" collapse too.
-			Regex findInvalid = new Regex(@"(?<=^|\\)(?!\.\.\\)[^\\]+\\\.\.\\");
+			// "." or ".." itself; repeated until nothing changes so nested ones like "a\b\..\..\"
+			// collapse too.
+			Regex findInvalid = new Regex(@"(?<=^|\\)(?!\.\.?\\)[^\\]+\\\.\.\\");
 			while (true)
 			{
 				string replace = findInvalid.Replace(dirArrows, "");
