@@ -278,7 +278,7 @@ namespace Telrato.FPhysics
 			// true from then on.
 			bool isInWater = lastFloatWater != null;
 
-			updateSpecialEffects(timeFactor, oldX, oldY, isInWater);
+			updateSpecialEffects(oldX, oldY, isInWater);
 
 			updateModifiers(timeFactor);
 
@@ -288,7 +288,7 @@ namespace Telrato.FPhysics
 				soundSource.Update(CenterX, CenterY, 1000);
 		}
 
-		void updateSpecialEffects(float timeFactor, float oldX, float oldY, bool isInWater)
+		void updateSpecialEffects(float oldX, float oldY, bool isInWater)
 		{
 			if (particleEffects == null)
 				return;
