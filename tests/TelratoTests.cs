@@ -43,7 +43,7 @@ public class TelratoTests
         burst.Fire();
         Assert.Equal(5, s.LiveParticles);
         var frame = Scene.Lit(s.Frame());
-        Assert.Equal((108, 98, 151, 101, 80), frame);
+        Assert.Equal((48, 98, 91, 101, 80), frame);
         effects.DestroyEffect(burst);
         s.P.ParticlesSystem.ClearParticles();
 
@@ -89,6 +89,11 @@ public class TelratoTests
         effects.CreateEffectAndFire(100, 100, 1, (float)Math.PI / 2, "burst.xml");
         s.Update(2);
         Assert.Equal((98, 105, 101, 108), Box(Scene.Lit(s.Frame())));
+        // A stream spreads its spawns along the trail too: its first object comes halfway.
+        var moving = effects.CreateEffect(0, 0, 1, "crates.xml");
+        moving.SetPosition(100, 100, 60, 100);
+        moving.Fire();
+        Assert.Equal(80, s.P.PhysicsSystem.getObjectsInArea(0, 0, Scene.Width, Scene.Height).Single().CenterX, 0.01f);
     });
 
     [Fact]
@@ -138,19 +143,31 @@ public class TelratoTests
     [Fact]
     public void T3_DisappearBelowPlaysFollowUpShakeAndRumbleOnce() => Gfx.Run(() =>
     {
-        var s = new Scene();
-        s.P.ParticlesSystem.CreateParticle(100, 10, 0, 5, 1, null, "drop.xml");
-        s.Update(3);
-        Assert.Empty(s.Log);
-        // The bottom edge crosses the line: the follow-up effect adds sparks to the drop's own layer.
-        s.Update();
-        Assert.Equal(new[] { "shake 3 5", "rumble 0.2 0.4 6" }, s.Log);
-        Assert.Equal(4, s.LiveParticles);
-        // Only the part above the line is drawn (2 rows), beside the sparks 20 above.
-        Assert.Equal((98, 8, 101, 29, 24), Scene.Lit(s.Frame()));
-        s.Update();
-        Assert.Equal(3, s.LiveParticles);
-        Assert.Equal(2, s.Log.Count);
+        // Also for a particle relative to an effect 50 lower: its line is measured from where it starts.
+        foreach (int y in new[] { 0, 50 })
+        {
+            var s = new Scene();
+            s.P.ParticlesSystem.CreateParticle(100, 10, 0, 5, 1, y == 0 ? null : s.P.EmitterSystem.CreateEffect(0, y, 1, "burst.xml"), "drop.xml");
+            s.Update(3);
+            Assert.Empty(s.Log);
+            // The bottom edge crosses the line: the follow-up effect adds sparks to the drop's own layer.
+            s.Update();
+            Assert.Equal(new[] { "shake 3 5", "rumble 0.2 0.4 6" }, s.Log);
+            Assert.Equal(4, s.LiveParticles);
+            // Only the part above the line is drawn (2 rows), beside the sparks 20 above.
+            Assert.Equal((98, 8 + y, 101, 29 + y, 24), Scene.Lit(s.Frame()));
+            s.Update();
+            Assert.Equal(3, s.LiveParticles);
+            Assert.Equal(2, s.Log.Count);
+        }
+        // A pool slot used again plays its new particle's effects.
+        var one = new Scene(maxParticles: 1);
+        for (int i = 0; i < 2; i++)
+        {
+            one.P.ParticlesSystem.CreateParticle(100, 10, 0, 5, 1, null, "drop.xml");
+            one.Update(5);
+        }
+        Assert.Equal(4, one.Log.Count);
     });
 
     [Fact]

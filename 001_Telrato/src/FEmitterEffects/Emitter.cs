@@ -53,13 +53,13 @@ namespace Telrato.FEmitterEffects
             {
                 
                 // A burst spawns the whole integer part of particleRate at once and deactivates,
-                // e.g. rate 3 from old (0,0) to new (8,0): offsets are -2 each and spawns land at
-                // -2, -4, -6.
+                // e.g. rate 3 from old (0,0) to new (8,0): offsets are 2 each and spawns land at
+                // 2, 4, 6.
                 if (this.descriptor.emitOnce)
                 {
                     int amountParticles = (int)this.descriptor.particleRate;
-                    float dX = oldX - posX;
-                    float dY = oldY - posY;
+                    float dX = posX - oldX;
+                    float dY = posY - oldY;
                     float offsetX = dX / (amountParticles + 1);
                     float offsetY = dY / (amountParticles + 1);
                     for (int i = 1; i <= amountParticles; i++)
@@ -73,8 +73,8 @@ namespace Telrato.FEmitterEffects
                 // Whole gaps accumulated so far decide the count; the remainder carries into the
                 // next frame so the rate stays steady.
                 int amountParticles2 = (int)(this.curDelay / this.delayBetweenParticles);
-                float dX2 = oldX - posX;
-                float dY2 = oldY - posY;
+                float dX2 = posX - oldX;
+                float dY2 = posY - oldY;
                 float offsetX2 = dX2 / (amountParticles2 + 1);
                 float offsetY2 = dY2 / (amountParticles2 + 1);
                 for (int i2 = 1; i2 <= amountParticles2; i2++)

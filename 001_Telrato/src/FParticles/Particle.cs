@@ -123,11 +123,14 @@ namespace Telrato.FParticles
             if (descriptor.disappearBelow.active)
             {
                 // The vanish line is measured from the spawn Y before the texture centring, so the
-                // offset is relative to the emitter point.
-                this.disappearBelowY = posY + descriptor.disappearBelow.GetValue();
+                // offset is relative to the emitter point; like ActualPosY it includes the position
+                // of the effect the particle is relative to.
+                this.disappearBelowY = posY + (positionRelativeTo != null ? positionRelativeTo.PosY : 0) +
+                    descriptor.disappearBelow.GetValue();
             }
 
             this.Dispose = false;
+            this.playedDisappearEffects = false;
             this.DrawingOrder = descriptor.drawingOrder;
 
             this.checkLevelCollision(owner);
@@ -430,7 +433,7 @@ namespace Telrato.FParticles
             if (this.descriptor.disappearBelow.active &&
                 (this.ActualPosY + Tex.Height) > this.disappearBelowY)
             {
-                float heightToBeRemoved = this.posY + this.Tex.Height - disappearBelowY;
+                float heightToBeRemoved = this.ActualPosY + this.Tex.Height - disappearBelowY;
                 DorneMex.FVideo.XNAVideo.Instance.DrawPart(Tex, drawX, drawY, 0, 0, 0,
                     Tex.Width, (int)(this.Tex.Height - heightToBeRemoved), 0,
                     this.dir, this.alpha * this.randomAlpha, curBrightness, null, 1, 1,

@@ -95,10 +95,10 @@ namespace Telrato.FPhysics
             }
 
             //Boundary des gesamte Körpers
-            float minx = 0;
-            float maxx = 0;
-            float miny = 0;
-            float maxy = 0;
+            float minx = float.MaxValue;
+            float maxx = float.MinValue;
+            float miny = float.MaxValue;
+            float maxy = float.MinValue;
             foreach( PhysicsObjectDescriptor po in objects)
             {
                 float partMinx = po.offset.x - po.Width / 2;

@@ -30,7 +30,7 @@ namespace Telrato.FPhysics
 			Vector2 localAnchor = new Vector2(x, y).ToFarseer();
 			if (type == PhysicsJointType.Distance)
 			{
-				return createDistanceJoint(world, parent, posX, posY, localAnchor);
+				return createDistanceJoint(world, parent, posX, posY, localAnchor, flip);
 			}
 			else
 			{
@@ -54,10 +54,10 @@ namespace Telrato.FPhysics
 			return joint;
 		}
 
-		DistanceJoint createDistanceJoint(World world, PhysicsObject parent, float posX, float posY, Vector2 anchor)
+		DistanceJoint createDistanceJoint(World world, PhysicsObject parent, float posX, float posY, Vector2 anchor, int flip)
 		{
-			// Here offset.x is not mirrored by flip, unlike in CreateJoint.
-			float x = posX + offset.x;
+			// offset.x is mirrored by flip, as in CreateJoint.
+			float x = posX + offset.x * flip;
 			float y = posY + offset.y;
 			Vector2 aPos  = new Vector2(x, y).ToFarseer();
 			Vector2 localAnchor;
