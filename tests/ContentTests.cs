@@ -61,7 +61,7 @@ public class ContentTests
             Assert.Equal(new[] { "fonts/a" }, content.EnumerateFiles("fonts"));
             Assert.Equal(new[] { "fonts/deep" }, content.EnumerateDirectories("fonts"));
             Assert.True(content.Exists("fonts/deep/b"));
-            Assert.False(content.Exists("fonts/deep"));
+            Assert.Equal((true, false), (content.Exists("fonts/deep"), content.Exists("fonts/none")));
             Assert.Equal("payload fonts/a", new StreamReader(content.LoadStream("fonts/a")).ReadToEnd());
             Assert.Throws<ContentLoadException>(() => content.LoadStream("missing"));
         }

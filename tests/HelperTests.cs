@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using DorneMex;
@@ -117,6 +118,8 @@ public class HelperTests
         stream.ReadByte();
         Assert.Same(stream, Resource.LoadStream(Path.Combine(dir, "rain.xml")));
         Assert.Equal(0, stream.Position);
+        // A missing file throws at once.
+        Assert.True(Task.Run(() => Assert.Throws<FileNotFoundException>(() => Resource.LoadStream(Path.Combine(dir, "none.xml")))).Wait(5000));
     });
 
     [Fact]
@@ -140,7 +143,8 @@ public class HelperTests
         // Boxes that only touch do not intersect.
         var a = new OrientedBoundingBox { Width = 2, Height = 2 };
         Func<float, float, bool> meets = (centerX, rotation) => a.Intersects(new OrientedBoundingBox { CenterX = centerX, Width = 2, Height = 2, Rotation = rotation });
-        Assert.Equal((false, true, true, false), (meets(2, 0), meets(1.5f, 0), meets(1.6f, GameMath.PI / 4), meets(3, GameMath.PI / 4)));
+        Assert.Equal((false, true, true, true, false), (meets(2, 0), meets(1.5f, 0), meets(1.6f, GameMath.PI / 4), meets(2.2f, GameMath.PI / 4),
+            meets(3, GameMath.PI / 4)));
 
         var r = new RectangleF(10, 10, -4, 6);
         Assert.Equal((6f, 10f, 4f, 6f), (r.Left, r.Top, r.Width, r.Height));

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Xml.Linq;
 using DorneMex;
 using DorneMex.Fonts;
 using DorneMex.FVideo;
@@ -179,6 +180,11 @@ public class VideoTests
         Assert.Equal((20, 4, 28, 13, 64), text("ii ww", TextAlignmentEnum.Left, 8));
         Assert.Equal((20, 4, 24, 12, 16), text("il", TextAlignmentEnum.Left, 100, (int i, out float x, out float y) => { x = 0; y = i * 5; }));
         Assert.Equal(0, Scene.Lit(Gfx.Render(64, 32, () => { }), 127, 64).count);
+        // Without an otherchars letter, characters no letter lists are left out.
+        var plain = new Font(XDocument.Parse("<font charDist='1'><letter><file>narrow.png</file><char>i</char></letter></font>"),
+            p => Resource.LoadTex(Path.Combine(Gfx.Content, "fonts", p)));
+        Video.DrawText("ixi", 20, 2, 100, 20, plain);
+        Assert.Equal((6f, (20, 2, 24, 5, 16)), (plain.GetTextWidth("ixi"), Scene.Lit(Gfx.Render(64, 32, () => { }), 127, 64)));
 
         // The same font as content, under an absolute root and under one relative to the program:
         // its XML as a stream asset, each letter a Texture2D asset.

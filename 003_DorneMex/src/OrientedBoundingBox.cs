@@ -64,34 +64,34 @@ namespace DorneMex
 
         internal void GetMaxExtentsOnAxis(float axisX, float axisY, out float minProjExtent, out float maxProjExtent)
         {
-            // Projects the center plus and minus the rotated half width and half height, the four
-            // edge midpoints, and keeps the smallest and largest.
+            // Projects the center plus and minus the rotated half width and half height together,
+            // the four corners, and keeps the smallest and largest.
             float width_x, width_y;
             GameMath.RotateVector(Width / 2.0f, 0, Rotation, out width_x, out width_y);
 
-            float dist1 = this.getDistOnAxis(CenterX, CenterY, width_x, width_y, axisX, axisY);
+            float height_x, height_y;
+            GameMath.RotateVector(0, Height / 2.0f, Rotation, out height_x, out height_y);
+
+            float dist1 = this.getDistOnAxis(CenterX, CenterY, width_x + height_x, width_y + height_y, axisX, axisY);
 
             float smallestDist = dist1;
             float biggestDist = dist1;
 
-            float dist2 = this.getDistOnAxis(CenterX, CenterY, -width_x, -width_y, axisX, axisY);
+            float dist2 = this.getDistOnAxis(CenterX, CenterY, -width_x - height_x, -width_y - height_y, axisX, axisY);
 
             if (dist2 < smallestDist)
                 smallestDist = dist2;
             if (dist2 > biggestDist)
                 biggestDist = dist2;
 
-            float height_x, height_y;
-            GameMath.RotateVector(0, Height / 2.0f, Rotation, out height_x, out height_y);
-
-            float dist3 = this.getDistOnAxis(CenterX, CenterY, height_x, height_y, axisX, axisY);
+            float dist3 = this.getDistOnAxis(CenterX, CenterY, width_x - height_x, width_y - height_y, axisX, axisY);
 
             if (dist3 < smallestDist)
                 smallestDist = dist3;
             if (dist3 > biggestDist)
                 biggestDist = dist3;
 
-            float dist4 = this.getDistOnAxis(CenterX, CenterY, -height_x, -height_y, axisX, axisY);
+            float dist4 = this.getDistOnAxis(CenterX, CenterY, -width_x + height_x, -width_y + height_y, axisX, axisY);
 
             if (dist4 < smallestDist)
                 smallestDist = dist4;

@@ -93,7 +93,7 @@ namespace DorneMex
         {
             var memStream = new MemoryStream();
 
-            // Any IOException retries the open and read.
+            // An IOException retries the open and read, unless the file or its folder is missing.
             while (true)
             {
                 try
@@ -105,7 +105,7 @@ namespace DorneMex
                         break;
                     }
                 }
-                catch (IOException) { } // somehow that can happen..
+                catch (IOException e) when (!(e is FileNotFoundException || e is DirectoryNotFoundException)) { } // somehow that can happen..
             }
 
             return memStream;

@@ -28,9 +28,9 @@ namespace DorneMex
 		/// </summary>
 		public static void Reset()
 		{
-			// Only clears state when a container was opened; a device set without a container
-			// stays set.
-			if (StorageAvailable && currentContainer != null)
+			// Only clears state when a container was opened, also one of a device that has since
+			// disconnected; a device set without a container stays set.
+			if (currentContainer != null)
 			{
 				currentContainer.Dispose();
 				currentContainer = null;
@@ -69,7 +69,9 @@ namespace DorneMex
 		/// <param name="onDone">Action to execute once configuration is done  (device is ready for write/read).</param>
 		public static void SetActiveDevice(StorageDevice device, string containerName, Action onDone)
 		{
-			// Cleared first so a null device or a thrown exception leaves storage unavailable.
+			// The container of the device before is disposed; storage is unavailable until the
+			// new container opens, and stays so for a null device or a thrown exception.
+			Reset();
 			StorageAvailable = false;
 
 			try
@@ -78,9 +80,6 @@ namespace DorneMex
 
 				if (device != null)
 				{
-					// Set before the container opens, so calls made before onDone runs can reach a
-					// null container.
-					StorageAvailable = true;
 					storageDevice.BeginOpenContainer(
 						containerName,
 						ar =>
@@ -88,6 +87,7 @@ namespace DorneMex
 							try
 							{
 								currentContainer = storageDevice.EndOpenContainer(ar);
+								StorageAvailable = true;
 							}
 							catch (InvalidOperationException)
 							{
@@ -121,7 +121,7 @@ namespace DorneMex
 		/// <param name="content">Data to save.</param>
 		public static void Save(string fileName, string content)
 		{
-			// IOException is swallowed, so a failed write leaves no sign to the caller.
+			// A failed write raises StorageError and keeps the device.
 			if (storageDevice != null && StorageAvailable)
 				try
 				{
@@ -136,7 +136,9 @@ namespace DorneMex
 					StorageError();
 				}
 				catch (IOException)
-				{ }
+				{
+					StorageError();
+				}
 		}
 
 		public static void CreateDirectory(string dirName)

@@ -114,8 +114,8 @@ namespace DorneMex
 		internal static bool Exists(this string str, Microsoft.Xna.Framework.Content.ContentManager content)
 		{
 			string withExt = content.RootDirectory.AppendPath(str) + ".xnb";
-			// Only compiled assets match, since ".xnb" is appended before the check.
-			return new FileInfo(withExt).Exists || new DirectoryInfo(withExt).Exists;
+			// A file matches as a compiled asset, with ".xnb" appended; a folder matches by its name.
+			return new FileInfo(withExt).Exists || new DirectoryInfo(content.RootDirectory.AppendPath(str)).Exists;
 		}
 
 		public static string GetName(this string str)

@@ -44,7 +44,7 @@ namespace DorneMex.FContent
         public bool ExistsInZip(string path)
         {
             string withExt = entryPath(path) + ".xnb";
-            return zip.Entries.Any(e => e.FullName == withExt || e.FullName.StartsWith(withExt + "/"));
+            return zip.Entries.Any(e => e.FullName == withExt || e.FullName.StartsWith(entryPath(path) + "/"));
         }
 
         /// <summary>

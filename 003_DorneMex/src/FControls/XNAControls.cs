@@ -200,10 +200,13 @@ namespace DorneMex.FControls
         }
 
         /// <summary>
-        /// After clearing, Update stops polling the pad and rumble until a pad is bound again.
+        /// After clearing, Update stops polling the pad and rumble until a pad is bound again, so
+        /// the bound pad's motors are stopped first.
         /// </summary>
         public void ResetPlayerWhoPressedStart()
         {
+            if (PlayerWhoPressedStart != null)
+                GamePad.SetVibration(PlayerWhoPressedStart.Value, 0, 0);
             PlayerWhoPressedStart = null;
         }
     }

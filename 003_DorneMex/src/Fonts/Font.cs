@@ -87,8 +87,10 @@ namespace DorneMex.Fonts
 
                 if (c != ' ')
                 {
+                    // A character without a texture is left out.
                     Texture2D texForChar = drawChar(x + xoffset, y + yoffset, c, alpha);
-                    x += texForChar.Width + charDist + 0;
+                    if (texForChar != null)
+                        x += texForChar.Width + charDist + 0;
                 }
                 else
                 {
@@ -112,7 +114,9 @@ namespace DorneMex.Fonts
         private Texture2D drawChar(float posX, float posY, char ch, float alpha)
         {
             Texture2D tex = texForChar(ch);
-            
+            if (tex == null)
+                return null;
+
             float posYOffset = tex.Height;
             // Bottom-aligns glyphs on a shared baseline. A 20-high glyph with maxCharHeight 32 is
             // drawn 12 below posY.
@@ -124,7 +128,7 @@ namespace DorneMex.Fonts
         }
 
         /// <summary>
-        /// Single-line width. Each non-space character adds its trailing charDist, so "ab" gives
+        /// Single-line width. Each drawn non-space character adds its trailing charDist, so "ab" gives
         /// w(a) + w(b) + 2·charDist.
         /// </summary>
         public float GetTextWidth(string str)
@@ -134,7 +138,7 @@ namespace DorneMex.Fonts
             foreach (var c in str)
             {
                 if (c != ' ')
-                    width += texForChar(c).Width + charDist;
+                    width += texForChar(c) != null ? texForChar(c).Width + charDist : 0;
                 else
                     width += spaceWidth;
             }
