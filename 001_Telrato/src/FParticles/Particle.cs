@@ -123,10 +123,9 @@ namespace Telrato.FParticles
             if (descriptor.disappearBelow.active)
             {
                 // The vanish line is measured from the spawn Y before the texture centring, so the
-                // offset is relative to the emitter point; like ActualPosY it includes the position
-                // of the effect the particle is relative to.
-                this.disappearBelowY = posY + (positionRelativeTo != null ? positionRelativeTo.PosY : 0) +
-                    descriptor.disappearBelow.GetValue();
+                // offset is relative to the emitter point; through ActualPosY it includes the
+                // position of the effect the particle is relative to.
+                this.disappearBelowY = this.ActualPosY + this.Tex.Height / 2f + descriptor.disappearBelow.GetValue();
             }
 
             this.Dispose = false;

@@ -43,8 +43,8 @@ namespace DorneMex.FContent
 
         public bool ExistsInZip(string path)
         {
-            string withExt = entryPath(path) + ".xnb";
-            return zip.Entries.Any(e => e.FullName == withExt || e.FullName.StartsWith(entryPath(path) + "/"));
+            string entry = entryPath(path), withExt = entry + ".xnb", folder = entry + "/";
+            return zip.Entries.Any(e => e.FullName == withExt || e.FullName.StartsWith(folder));
         }
 
         /// <summary>
