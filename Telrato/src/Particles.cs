@@ -16,13 +16,13 @@ namespace Telrato
         /// from the particle system.
         /// </summary>
         public Particles(string particleDescriptorsPath, int maxParticles, string physicsObjectsPath,
-            int maxPhysicsObjects, string effectFilesPath, float worldWith, float worldHeight,
+            int maxPhysicsObjects, string effectFilesPath, float worldWidth, float worldHeight,
             IControllerRumble controllerRumble, int availableProcessors, ResourceLoadFuncs resourceFuncs)
         {
             this.ParticlesSystem = new ParticlesSystem(particleDescriptorsPath, controllerRumble,
                 maxParticles, availableProcessors, resourceFuncs);
             this.PhysicsSystem = new PhysicsSystem(physicsObjectsPath, maxPhysicsObjects,
-                worldWith, worldHeight, resourceFuncs);
+                worldWidth, worldHeight, resourceFuncs);
             this.EmitterSystem = new EmitterEffects(effectFilesPath, this.ParticlesSystem,
                 this.PhysicsSystem);
 

@@ -72,16 +72,16 @@ namespace Telrato.FEmitterEffects
 
                 // Whole gaps accumulated so far decide the count; the remainder carries into the
                 // next frame so the rate stays steady.
-                int amountParticles2 = (int)(this.curDelay / this.delayBetweenParticles);
-                float dX2 = posX - oldX;
-                float dY2 = posY - oldY;
-                float offsetX2 = dX2 / (amountParticles2 + 1);
-                float offsetY2 = dY2 / (amountParticles2 + 1);
-                for (int i2 = 1; i2 <= amountParticles2; i2++)
+                int dueParticles = (int)(this.curDelay / this.delayBetweenParticles);
+                float streamDX = posX - oldX;
+                float streamDY = posY - oldY;
+                float streamOffsetX = streamDX / (dueParticles + 1);
+                float streamOffsetY = streamDY / (dueParticles + 1);
+                for (int i = 1; i <= dueParticles; i++)
                 {
-                    this.spawnParticle(oldX + offsetX2 * i2, oldY + offsetY2 * i2, dirFactor, flip, angle, effect);
+                    this.spawnParticle(oldX + streamOffsetX * i, oldY + streamOffsetY * i, dirFactor, flip, angle, effect);
                 }
-                this.curDelay -= amountParticles2 * this.delayBetweenParticles;
+                this.curDelay -= dueParticles * this.delayBetweenParticles;
                 this.curDelay += timeFactor;
 
                 // Without an active activeTime the stream runs until Stop is called.

@@ -165,8 +165,8 @@ namespace Telrato.FEmitterEffects
         [XmlAttribute("emitOnce")]
         public bool emitOnce = true;
         /// <summary>
-        /// A RandomValue left at its default here is used as is; activeTime is not created by
-        /// default, so a file must supply it.
+        /// A RandomValue the file leaves out stays inactive; a stream without activeTime runs
+        /// until Stop.
         /// </summary>
         public RandomValue activationDelay = new RandomValue();
         public RandomValue activeTime;
@@ -339,7 +339,7 @@ namespace Telrato.FEmitterEffects
         public EmitterEffect CreateEffect(float posX, float posY, float dirFactor, 
             string effectFile)
         {
-            EmitterEffect newEffect = new FEmitterEffects.EmitterEffect(
+            EmitterEffect newEffect = new EmitterEffect(
                 posX, posY, dirFactor, this.effectDescriptors[
                 StringHelp.ToWindowsPath(effectFile)], this.refParticles, this.refPhysics);
             this.allEffects.Add(newEffect);

@@ -128,8 +128,8 @@ namespace Telrato.FParticles
 					{
 						inactiveParticles.Add(particles[i]);
 						particles.RemoveAt(i);
-                        // particleCount is only decremented here and in no other shown place;
-                        // ClearParticles does not touch it.
+                        // Nothing else changes or reads particleCount; ClearParticles does not
+                        // touch it.
                         particleCount--;
 					}
 				}

@@ -67,17 +67,17 @@ namespace Telrato.FPhysics
             // MergeElements to combine.
             result.Add(el);
 
-            XAttribute superEl = el.Attribute("super");
-            if (superEl != null)
+            XAttribute superAttr = el.Attribute("super");
+            if (superAttr != null)
             {
-                string sn = StringHelp.AppendPath(dir, superEl.Value);			
-                System.IO.Stream stream = resourceFuncs.LoadStream(sn);
+                string superPath = StringHelp.AppendPath(dir, superAttr.Value);			
+                System.IO.Stream stream = resourceFuncs.LoadStream(superPath);
                 XElement superXEl = XDocument.Load(stream).Root;
                
                 // Recursion ends at the first template with no "super" attribute; a cycle of
                 // templates would never end. Each super path resolves relative to the file that
                 // names it.
-                IEnumerable<XElement> furtherResults = loadWithSuperTypes(superXEl, StringHelp.GetDirectory(sn), resourceFuncs);
+                IEnumerable<XElement> furtherResults = loadWithSuperTypes(superXEl, StringHelp.GetDirectory(superPath), resourceFuncs);
 
                 return result.Concat(furtherResults);
             }

@@ -45,10 +45,10 @@ namespace Telrato.FPhysics
 			joint.CollideConnected = false;
 			// The angles are given in degrees. maxAngle is the full swing, centred on baseAngle.
 			// Example: base 0 and max 90 give limits of -45° to +45°.
-			float bA = baseAngle * 3.1415f / 180f;
-			float maA = maxAngle * 3.1415f / 180f * 0.5f;
-			joint.LowerLimit = bA - maA;
-			joint.UpperLimit = bA + maA;
+			float baseRad = baseAngle * DorneMex.GameMath.PI / 180f;
+			float halfSwingRad = maxAngle * DorneMex.GameMath.PI / 180f * 0.5f;
+			joint.LowerLimit = baseRad - halfSwingRad;
+			joint.UpperLimit = baseRad + halfSwingRad;
 			joint.LimitEnabled = true;
 
 			return joint;
@@ -59,7 +59,7 @@ namespace Telrato.FPhysics
 			// offset.x is mirrored by flip, as in CreateJoint.
 			float x = posX + offset.x * flip;
 			float y = posY + offset.y;
-			Vector2 aPos  = new Vector2(x, y).ToFarseer();
+			Vector2 fixedPos = new Vector2(x, y).ToFarseer();
 			Vector2 localAnchor;
 			if (fixture != null)
 			{
@@ -71,7 +71,7 @@ namespace Telrato.FPhysics
 			}
 			// A static, fixture-less body serves as the fixed end of the distance joint; the joint
 			// uses its origin as its anchor.
-			Body temporaryBody = BodyFactory.CreateBody(world, aPos);
+			Body temporaryBody = BodyFactory.CreateBody(world, fixedPos);
 			temporaryBody.IsStatic = true;
 
 			// Keeps the parent awake; a sleeping body would stop responding to the joint spring.

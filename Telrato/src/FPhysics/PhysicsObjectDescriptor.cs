@@ -111,39 +111,38 @@ namespace Telrato.FPhysics
 		public void FinishLoading(ResourceLoadFuncs resourceFuncs, string dir)
 		{
 			this.texture = resourceFuncs.LoadTexture(DorneMex.StringHelp.AppendPath(dir, this.texturePath));
-			Microsoft.Xna.Framework.Vector2 vec2;
+			Microsoft.Xna.Framework.Vector2 size;
 			// Without a custom shape the collision size is the texture size, converted to physics
 			// units.
 			if (this.customShape == null)
 			{
-				vec2 = Conversion.ToFarseer(new Microsoft.Xna.Framework.Vector2((float)this.texture.Width, (float)this.texture.Height));
+				size = Conversion.ToFarseer(new Microsoft.Xna.Framework.Vector2(this.texture.Width, this.texture.Height));
 			}
 			else
 			{
-				vec2 = Conversion.ToFarseer(new Microsoft.Xna.Framework.Vector2(this.customShape.size.x, this.customShape.size.y));
+				size = Conversion.ToFarseer(new Microsoft.Xna.Framework.Vector2(this.customShape.size.x, this.customShape.size.y));
 			}
-			Vertices vertex;
+			Vertices vertices;
 			if (this.collisionShape == PhysicsObjectCollisionShape.Rectangle)
 			{
-				vertex = PolygonTools.CreateRectangle(vec2.X / 2f, vec2.Y / 2f);
+				vertices = PolygonTools.CreateRectangle(size.X / 2f, size.Y / 2f);
 			}
 			else
 			{
-				// The ellipse is approximated by an 8-sided polygon, the same count as
-				// EllipseEdges.
-				vertex = PolygonTools.CreateEllipse(vec2.X / 2f, vec2.Y / 2f, 8);
+				// The ellipse is approximated by an 8-sided polygon.
+				vertices = PolygonTools.CreateEllipse(size.X / 2f, size.Y / 2f, EllipseEdges);
 			}
 			// Custom offsets shift every vertex, so the body origin stays where the texture is
 			// drawn.
 			if (this.customShape != null)
 			{
-				Microsoft.Xna.Framework.Vector2 vector2 = Conversion.ToFarseer(this.customShape.offset.ToXna());
-				vertex = new Vertices((
-					from v in vertex
-						select (v + vector2)).ToList());
+				Microsoft.Xna.Framework.Vector2 shapeOffset = Conversion.ToFarseer(this.customShape.offset.ToXna());
+				vertices = new Vertices((
+					from v in vertices
+						select (v + shapeOffset)).ToList());
 			}
 			// The polygon's density is taken from weight.
-			this.Shape = new PolygonShape(vertex, this.weight);
+			this.Shape = new PolygonShape(vertices, this.weight);
 		}
 	}
 }

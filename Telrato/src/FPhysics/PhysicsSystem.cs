@@ -35,7 +35,7 @@ namespace Telrato.FPhysics
 
 		private List<PhysicsObject> phObjects;
 
-		private List<PhysicsSystem.SavedPhysicsObject> savedObjects;
+		private List<SavedPhysicsObject> savedObjects;
 
 		private float physicsDelta;
 
@@ -94,14 +94,13 @@ namespace Telrato.FPhysics
 			this.ResourceLoadFuncs = resourceFuncs;
 			this.physicsDelta = 0f;
 			this.phObjects = new List<PhysicsObject>(maxPhysicsObjects);
-			this.savedObjects = new List<PhysicsSystem.SavedPhysicsObject>();
+			this.savedObjects = new List<SavedPhysicsObject>();
 			this.phoDescriptors = new Dictionary<string, PhysicsObjectDescriptor>();
 			this.phoPrototypes = new Dictionary<string, CompositePhysicsObjectDescriptor>();
 			this.loadPhysicsObjects(physicsObjectsDir, "");
 			this.precacheSounds();
-			// Gravity is 0.15 on y, the value of PHYSICS_GRAVITY; the world is built after
-			// loading, so descriptors cannot touch it.
-			this.World = new World(new Microsoft.Xna.Framework.Vector2(0f, 0.15f));
+			// The world is built after loading, so descriptors cannot touch it.
+			this.World = new World(new Microsoft.Xna.Framework.Vector2(0f, PHYSICS_GRAVITY));
 			this.staticBodies = new List<Fixture>();
 		}
 
@@ -127,7 +126,7 @@ namespace Telrato.FPhysics
 			// the list does not grow on each reload.
 			if (save)
 			{
-				this.savedObjects.Add(new PhysicsSystem.SavedPhysicsObject()
+				this.savedObjects.Add(new SavedPhysicsObject()
 				{
 					PosX = posX,
 					PosY = posY,
@@ -144,48 +143,48 @@ namespace Telrato.FPhysics
 		internal PhysicsObject CreatePhysicsObjectFromPrototype(CompositePhysicsObjectDescriptor prototypeCollection, float posX, float posY, float forcex, float forcey, float torque, float initialRotation, int flip, PhysicsParticleEffectType modifiers)
 		{
 			PhysicsObject physicsObject = null;
-			Dictionary<string, PhysicsObject> strs = new Dictionary<string, PhysicsObject>();
+			Dictionary<string, PhysicsObject> objectsByID = new Dictionary<string, PhysicsObject>();
 			foreach (PhysicsObjectDescriptor obj in prototypeCollection.objects)
 			{
-				float flag = (obj.isInfluencedByForce ? forcex : 0f);
-				float single = (obj.isInfluencedByForce ? forcey : 0f);
-				float single1 = (obj.isInfluencedByForce ? torque : 0f);
+				float objForceX = (obj.isInfluencedByForce ? forcex : 0f);
+				float objForceY = (obj.isInfluencedByForce ? forcey : 0f);
+				float objTorque = (obj.isInfluencedByForce ? torque : 0f);
 				// The x offset is mirrored by flip, which is expected to be 1 or -1.
-				PhysicsObject physicsObject1 = new PhysicsObject(obj, posX + obj.offset.x * (float)flip, posY + obj.offset.y, flag, single, single1, flip, modifiers, this, this.EmitterEffects);
-				this.phObjects.Add(physicsObject1);
+				PhysicsObject newObject = new PhysicsObject(obj, posX + obj.offset.x * flip, posY + obj.offset.y, objForceX, objForceY, objTorque, flip, modifiers, this, this.EmitterEffects);
+				this.phObjects.Add(newObject);
 				// The first object is returned unless a later object's id matches mainObjectID.
 				if (physicsObject == null)
 				{
-					physicsObject = physicsObject1;
+					physicsObject = newObject;
 				}
 				else if (prototypeCollection.mainObjectID != null && obj.id == prototypeCollection.mainObjectID)
 				{
-					physicsObject = physicsObject1;
+					physicsObject = newObject;
 				}
 				// Objects without an id cannot be joint endpoints; a duplicate id within one
 				// prototype throws on Add.
 				if (obj.id != null)
 				{
-					strs.Add(obj.id, physicsObject1);
+					objectsByID.Add(obj.id, newObject);
 				}
 			}
 			foreach (PhysicsJointDescriptor joint in prototypeCollection.joints)
 			{
-				PhysicsObject physicsObject2 = null;
+				PhysicsObject parent = null;
 				if (joint.parent != null)
 				{
-					strs.TryGetValue(joint.parent, out physicsObject2);
+					objectsByID.TryGetValue(joint.parent, out parent);
 				}
-				PhysicsObject physicsObject3 = null;
+				PhysicsObject child = null;
 				if (joint.child != null)
 				{
-					strs.TryGetValue(joint.child, out physicsObject3);
+					objectsByID.TryGetValue(joint.child, out child);
 				}
 				// Joints are skipped when the parent id does not resolve; a missing child is
 				// passed on as null.
-				if (physicsObject2 != null)
+				if (parent != null)
 				{
-					joint.CreateJoint(this.World, physicsObject2, physicsObject3, posX, posY, flip);
+					joint.CreateJoint(this.World, parent, child, posX, posY, flip);
 				}
 			}
 			// Rotation is applied only to the returned object, after joints exist.
@@ -202,7 +201,7 @@ namespace Telrato.FPhysics
 		{
 			if (obj.HighPriority)
 			{
-				return 3.40282347E+38f;
+				return float.MaxValue;
 			}
 			if (obj.LowPriority)
 			{
@@ -225,10 +224,10 @@ namespace Telrato.FPhysics
 				select o;
 			// Objects beyond a 5-object grace margin are removed outright; with max 100 and 108
 			// objects, 3 disappear.
-			int num = Math.Max(0, objCountWithNewOnes - (this.maxPhysicsObjects + 5));
-			if (num > 0)
+			int disappearCount = Math.Max(0, objCountWithNewOnes - (this.maxPhysicsObjects + 5));
+			if (disappearCount > 0)
 			{
-				foreach (PhysicsObject physicsObject in physicsObjects.Take<PhysicsObject>(num))
+				foreach (PhysicsObject physicsObject in physicsObjects.Take(disappearCount))
 				{
 					physicsObject.Disappear();
 					objCountWithNewOnes--;
@@ -236,15 +235,13 @@ namespace Telrato.FPhysics
 			}
 			// The rest fade out until the count is down to the max; in the example 5 more fade,
 			// leaving 100 that are not yet removed from the list.
-			physicsObjects = physicsObjects.Skip<PhysicsObject>(num);
+			physicsObjects = physicsObjects.Skip(disappearCount);
 			// TakeWhile reads the captured counter, so it stops as soon as the decrements reach
 			// the limit.
-			foreach (PhysicsObject physicsObject1 in physicsObjects.TakeWhile<PhysicsObject>((PhysicsObject pho) => {
-				return objCountWithNewOnes > this.maxPhysicsObjects;
-			}))
+			foreach (PhysicsObject physicsObject in physicsObjects.TakeWhile(pho => objCountWithNewOnes > this.maxPhysicsObjects))
 			{
 				objCountWithNewOnes--;
-				physicsObject1.FadeOut();
+				physicsObject.FadeOut();
 			}
 		}
 
@@ -266,20 +263,20 @@ namespace Telrato.FPhysics
 
 		public void CreateStaticObject(float posX, float posY, float width, float height)
 		{
-			Microsoft.Xna.Framework.Vector2 vector2 = Conversion.ToFarseer(new Microsoft.Xna.Framework.Vector2(posX, posY));
-			Microsoft.Xna.Framework.Vector2 vector21 = Conversion.ToFarseer(new Microsoft.Xna.Framework.Vector2(width, height));
+			Microsoft.Xna.Framework.Vector2 position = Conversion.ToFarseer(new Microsoft.Xna.Framework.Vector2(posX, posY));
+			Microsoft.Xna.Framework.Vector2 size = Conversion.ToFarseer(new Microsoft.Xna.Framework.Vector2(width, height));
 			Body body = new Body(this.World)
 			{
 				IsStatic = true,
-				Position = vector2
+				Position = position
 			};
 			// The rectangle fixture is centered on the body, so callers pass center coordinates.
-			Fixture fixture = FixtureFactory.AttachRectangle(vector21.X, vector21.Y, 100f, new Microsoft.Xna.Framework.Vector2(0f, 0f), body);
+			Fixture fixture = FixtureFactory.AttachRectangle(size.X, size.Y, 100f, new Microsoft.Xna.Framework.Vector2(0f, 0f), body);
 			fixture.Body.IsStatic = true;
 			// Level geometry is Cat1 and collides only with Cat2.
 			fixture.CollisionCategories = Category.Cat1;
 			fixture.CollidesWith = Category.Cat2;
-			fixture.Friction = 0.5f;
+			fixture.Friction = PHYSICS_FRICTION_COEFFICIENT;
 			this.staticBodies.Add(fixture);
 		}
 
@@ -295,9 +292,7 @@ namespace Telrato.FPhysics
 			}
 			// Destroy runs first so each disposed object is torn down once before leaving the
 			// list.
-			DorneMex.CollectionHelp.RemoveAll<PhysicsObject>(this.phObjects, (PhysicsObject pho) => {
-				return pho.Dispose;
-			});
+			DorneMex.CollectionHelp.RemoveAll(this.phObjects, pho => pho.Dispose);
 		}
 
 		public void Update(float timefactor, float spectatorPosX)
@@ -307,19 +302,18 @@ namespace Telrato.FPhysics
 			{
 				this.phObjects[i].Update(timefactor, spectatorPosX);
 			}
-			// Elapsed time is halved (PHYSICS_TIMEFACTOR) before being split into 1/60 s steps.
-			this.physicsDelta += timefactor * 0.5f;
+			// Elapsed time is halved before being split into 1/60 s steps.
+			this.physicsDelta += timefactor * PHYSICS_TIMEFACTOR;
 			// At most 2 steps per update; surplus time stays in physicsDelta. For example,
 			// timefactor 0.05 adds 0.025, giving 1 step with 0.00833 left over.
-			int num = Math.Min((int)(this.physicsDelta / 0.0166666675f), 2);
-			for (int j = 0; j < num; j++)
+			int steps = Math.Min((int)(this.physicsDelta / PHYSICS_TIMESTEP), 2);
+			for (int j = 0; j < steps; j++)
 			{
-				// Each step advances the world by 5 × 1/60 s (PHYSICS_TIMESTEP_FACTOR), not by the
-				// accumulated time.
-				this.World.Step(0.0833333358f);
+				// Each step advances the world by 5 × 1/60 s, not by the accumulated time.
+				this.World.Step(PHYSICS_TIMESTEP * PHYSICS_TIMESTEP_FACTOR);
 			}
-			this.physicsDelta = this.physicsDelta - (float)num * 0.0166666675f;
-			this.PhysicsSteps = num;
+			this.physicsDelta -= steps * PHYSICS_TIMESTEP;
+			this.PhysicsSteps = steps;
 		}
 
 		public void CreateLevelCollision(List<PhysicsCollisionRect> collisionRects)
@@ -342,24 +336,24 @@ namespace Telrato.FPhysics
 
 		public void loadPhysicsObjects(string path, string prefix)
 		{
-			foreach (string str in this.ResourceLoadFuncs.EnumerateFiles(path))
+			foreach (string file in this.ResourceLoadFuncs.EnumerateFiles(path))
 			{
 				// Only .xml files count, with the extension matched case-insensitively.
-				if (!(DorneMex.StringHelp.GetExtension(str).ToUpper() == "XML"))
+				if (DorneMex.StringHelp.GetExtension(file).ToUpper() != "XML")
 				{
 					continue;
 				}
-				XDocument xDocument = XDocument.Load(this.ResourceLoadFuncs.LoadStream(str));
+				XDocument xDocument = XDocument.Load(this.ResourceLoadFuncs.LoadStream(file));
 				// Other XML roots are skipped silently.
-				if (!(xDocument.Root.Name == "physicsObjectDescriptor"))
+				if (xDocument.Root.Name != "physicsObjectDescriptor")
 				{
 					continue;
 				}
 				// The key is the folder path plus the file name, for example "enemies/" + name; a
 				// duplicate key throws.
-				string str1 = string.Concat(prefix, DorneMex.StringHelp.GetName(str));
+				string key = string.Concat(prefix, DorneMex.StringHelp.GetName(file));
 				CompositePhysicsObjectDescriptor compositePhysicsObjectDescriptor = new CompositePhysicsObjectDescriptor(xDocument, this.ResourceLoadFuncs, path);
-				this.phoPrototypes.Add(str1, compositePhysicsObjectDescriptor);
+				this.phoPrototypes.Add(key, compositePhysicsObjectDescriptor);
 			}
 			foreach (string dir in this.ResourceLoadFuncs.EnumerateDirectories(path))
 			{
@@ -392,10 +386,10 @@ namespace Telrato.FPhysics
 
 		public void DrawJoints(float camX, float camY, Texture2D jointTex)
 		{
-			foreach (FarseerPhysics.Dynamics.Joints.Joint jointList in this.World.JointList)
+			foreach (FarseerPhysics.Dynamics.Joints.Joint joint in this.World.JointList)
 			{
-				Microsoft.Xna.Framework.Vector2 vector2 = Conversion.FromFarseer(jointList.WorldAnchorA);
-				DorneMex.FVideo.XNAVideo.Instance.Draw(jointTex, vector2.X - camX - (float)jointTex.Width / 2f, vector2.Y - camY - (float)jointTex.Height / 2f, 0f);
+				Microsoft.Xna.Framework.Vector2 anchor = Conversion.FromFarseer(joint.WorldAnchorA);
+				DorneMex.FVideo.XNAVideo.Instance.Draw(jointTex, anchor.X - camX - jointTex.Width / 2f, anchor.Y - camY - jointTex.Height / 2f, 0f);
 			}
 		}
 
@@ -428,7 +422,7 @@ namespace Telrato.FPhysics
 			}
 			this.phObjects.Clear();
 			this.removeDisposedObjects();
-			foreach (PhysicsSystem.SavedPhysicsObject savedObject in this.savedObjects)
+			foreach (SavedPhysicsObject savedObject in this.savedObjects)
 			{
 				this.createPhysicsEntity(savedObject.PosX, savedObject.PosY, savedObject.Type, false);
 			}
