@@ -245,9 +245,9 @@ namespace DorneMex
             float dotShadow = DotProduct(vectorX, vectorY, onVectorX, onVectorY);
             // Squared length of onVector, so it need not be unit length: (3,4) onto (2,0) gives
             // 6/4*(2,0) = (3,0).
-            float dDistRepart = onVectorX * onVectorX + onVectorY * onVectorY;
-            projectionX = dotShadow / dDistRepart * onVectorX;
-            projectionY = dotShadow / dDistRepart * onVectorY;
+            float onLengthSquared = onVectorX * onVectorX + onVectorY * onVectorY;
+            projectionX = dotShadow / onLengthSquared * onVectorX;
+            projectionY = dotShadow / onLengthSquared * onVectorY;
         }
 
         /// <summary>

@@ -79,14 +79,14 @@ namespace DorneMex
 
         public static Stream LoadStream(string path)
         {
-            var str =  getFromCache(path, () =>
+            var stream = getFromCache(path, () =>
             {
                 return loadPathIntoMemory(path);
             });
             // Every caller gets the same cached stream, rewound here; disposing it breaks later
             // loads.
-            str.Position = 0;
-            return str;
+            stream.Position = 0;
+            return stream;
         }
 
         static Stream loadPathIntoMemory(string path)

@@ -140,7 +140,7 @@ namespace DorneMex
 
 		public static string CleanUpRelativeDirs(this string str)
 		{
-			string dirArrows = str.ToWindowsPath();
+			string path = str.ToWindowsPath();
 
 			// Removes a "name\..\" pair, the whole name with any dots in it, where the name is not
 			// "." or ".." itself; repeated until nothing changes so nested ones like "a\b\..\..\"
@@ -148,10 +148,10 @@ namespace DorneMex
 			Regex findInvalid = new Regex(@"(?<=^|\\)(?!\.\.?\\)[^\\]+\\\.\.\\");
 			while (true)
 			{
-				string replace = findInvalid.Replace(dirArrows, "");
-				if (replace == dirArrows)
-					return replace;
-				dirArrows = replace;
+				string cleaned = findInvalid.Replace(path, "");
+				if (cleaned == path)
+					return cleaned;
+				path = cleaned;
 			}
 		}
 

@@ -39,12 +39,12 @@ namespace DorneMex.FVideo
 			// next pass.
 			for (int i = 0; i < Math.Max(0, funcs.Count - 1); i++) // we don't want to include the last item
 			{
-				var O = funcs[i];
+				var pass = funcs[i];
 
-				if (O.Key())
+				if (pass.Key())
 				{
 					XNAVideo.Instance.SetRenderTarget(renderTargets[currTarget]);
-					O.Value(nextTarget);
+					pass.Value(nextTarget);
 
 					nextTarget = renderTargets[currTarget];
 					currTarget = 1 - currTarget;

@@ -141,8 +141,8 @@ namespace DorneMex.FVideo
             // as stored.
             var spriteEffect = (flip > 0) ? SpriteEffects.None : SpriteEffects.FlipHorizontally;
             // The pivot is the centre of the part, so rotation and scale act about the middle.
-            float ox = ((float)partwidth) / 2;
-            float oy = ((float)partheight) / 2;
+            float ox = partwidth / 2f;
+            float oy = partheight / 2f;
             // Shifting by half the size keeps (x, y) as the unrotated top-left corner; a 32x16
             // part at (10, 20) gives destOrg (26, 28) and origin (16, 8).
             Vector2 destOrg = new Vector2(x + ox, y + oy);
@@ -152,8 +152,8 @@ namespace DorneMex.FVideo
             {
                 // Without soft, positions snap to whole pixels; the int cast truncates toward
                 // zero, so -3.5 becomes -3.
-                destOrg = new Vector2((float)(int)destOrg.X, (float)(int)destOrg.Y);
-                origin = new Vector2((float)(int)origin.X, (float)(int)origin.Y);
+                destOrg = new Vector2((int)destOrg.X, (int)destOrg.Y);
+                origin = new Vector2((int)origin.X, (int)origin.Y);
             }
             
             // A SpriteBatch effect is fixed at Begin, so changing shaders means ending and

@@ -90,7 +90,7 @@ namespace DorneMex.Fonts
                     // A character without a texture is left out.
                     Texture2D texForChar = drawChar(x + xoffset, y + yoffset, c, alpha);
                     if (texForChar != null)
-                        x += texForChar.Width + charDist + 0;
+                        x += texForChar.Width + charDist;
                 }
                 else
                 {
